@@ -50,6 +50,7 @@ namespace VoltageSET
                System.Console.WriteLine();
                System.Console.WriteLine("Example 3. (To turn off the output)");
                System.Console.WriteLine();
+               System.Console.WriteLine("Selsanor.exe -off -com3");
                System.Console.WriteLine();
                System.Console.WriteLine();
                System.Console.WriteLine("Example 4. (help menu)");
